@@ -24,10 +24,15 @@ namespace MyEmotions.Emotions.Configuration
         /// </summary>
         private const float MaximumCooldownSeconds = 60f * 60f;
 
+        /// <summary>
+        /// The language code goes in front of every section, so that the RU and EN options share
+        /// one config file: "RU.General", "RU.Situations.FoodEaten", "EN.General", ...
+        /// </summary>
         public static MyEmotionsOptions Bind(
             ConfigFile config,
             MyEmotionsOptions options,
-            ManualLogSource logger)
+            ManualLogSource logger,
+            string language)
         {
             if (config is null)
             {
@@ -45,7 +50,7 @@ namespace MyEmotions.Emotions.Configuration
             }
 
             var enabled = config.Bind(
-                "General",
+                $"{language}.General",
                 "Enabled",
                 options.Enabled,
                 "Enables or disables all emotion phrases.");
@@ -54,7 +59,7 @@ namespace MyEmotions.Emotions.Configuration
             enabled.SettingChanged += (_, _) => options.Enabled = enabled.Value;
 
             var globalCooldown = config.Bind(
-                "General",
+                $"{language}.General",
                 "GlobalPhraseCooldownSeconds",
                 (float)Math.Max(0, options.GlobalPhraseCooldownSeconds),
                 new ConfigDescription(
@@ -70,7 +75,7 @@ namespace MyEmotions.Emotions.Configuration
                 var defaults = options.Phrases.TryGetValue(situation, out var phraseOption)
                     ? phraseOption
                     : new PhraseOption();
-                var section = $"Situations.{situation}";
+                var section = $"{language}.Situations.{situation}";
 
                 var situationEnabled = config.Bind(
                     section,

@@ -52,6 +52,35 @@ namespace MyEmotions.Emotions.Configuration
         };
 
         /// <summary>
+        /// Writes emotionsConfigs.RU.json and emotionsConfigs.EN.json into configPath from the
+        /// embedded defaults where they are missing. An existing file is never overwritten, so user
+        /// edits survive restarts. Throws when a file cannot be written.
+        /// </summary>
+        public static void EnsureLocalizedFiles(string configPath, ManualLogSource logger)
+        {
+            foreach (var language in new[] { "RU", "EN" })
+            {
+                var fileName = $"emotionsConfigs.{language}.json";
+                var configurationPath = Path.Combine(configPath, fileName);
+                if (File.Exists(configurationPath))
+                {
+                    continue;
+                }
+
+                using Stream resource = typeof(MyEmotionsOptionsFile).Assembly
+                    .GetManifestResourceStream($"MyEmotions.{fileName}")
+                    ?? throw new InvalidOperationException($"Embedded {fileName} was not found.");
+
+                // The config directory may not exist yet on first run, and File.Create would throw
+                // without it.
+                Directory.CreateDirectory(configPath);
+                using FileStream file = File.Create(configurationPath);
+                resource.CopyTo(file);
+                logger.LogInfo($"Created default configuration at '{configurationPath}'.");
+            }
+        }
+
+        /// <summary>
         /// Throws on a blank path, a missing or unreadable file, invalid JSON, or a literal null
         /// document; otherwise returns options with negative cooldowns zeroed and phrase lists
         /// trimmed.

@@ -338,11 +338,11 @@ namespace MyEmotions.Emotions.Detection
                 _logger?.LogInfo($"ShelterEntered detected. Phrase handled: {handled}.");
             }
 
-            // Fires on both edges: RestBegan when the Rested effect appears and RestEnded when it
-            // goes away.
+            // Fires on both edges: RestedBuffStarted when the Rested effect appears and
+            // RestedBuffExpired when it goes away.
             if (_hasRestedState && rested != _wasRested)
             {
-                var situation = rested ? EmotionSituation.RestBegan : EmotionSituation.RestEnded;
+                var situation = rested ? EmotionSituation.RestedBuffStarted : EmotionSituation.RestedBuffExpired;
                 bool handled = _situationHandler.TryHandle(situation);
                 _logger?.LogInfo($"{situation} detected. Phrase handled: {handled}.");
             }
@@ -535,7 +535,7 @@ namespace MyEmotions.Emotions.Detection
             // their name under "enemy".
             bool deathsquito = attacker.name.IndexOf("deathsquito", StringComparison.OrdinalIgnoreCase) >= 0
                 || attackerName.IndexOf("deathsquito", StringComparison.OrdinalIgnoreCase) >= 0;
-            var situation = deathsquito ? EmotionSituation.DeathsquitoBit : EmotionSituation.PlayerAttacked;
+            var situation = deathsquito ? EmotionSituation.DeathsquitoAttack : EmotionSituation.HostileCreatureAttack;
 
             var data = deathsquito
                 ? null
@@ -639,8 +639,8 @@ namespace MyEmotions.Emotions.Detection
             if (_wasCrafting && !crafting)
             {
                 var situation = _wasCraftingAtCauldron
-                    ? EmotionSituation.CauldronCookingEnded
-                    : EmotionSituation.CraftingFinished;
+                    ? EmotionSituation.CauldronCookingFinished
+                    : EmotionSituation.CraftingCompleted;
                 bool handled = _situationHandler.TryHandle(situation);
                 _logger?.LogInfo($"{situation} detected. Phrase handled: {handled}.");
             }
@@ -795,7 +795,7 @@ namespace MyEmotions.Emotions.Detection
             var situation = pickable.GetComponent<Plant>() != null
                 || pickable.GetComponentInParent<Plant>() != null
                     ? EmotionSituation.PlantHarvested
-                    : EmotionSituation.ResourcePickedUp;
+                    : EmotionSituation.WildPlantGathered;
             string plant = LocalizeGameText(pickable.GetHoverName());
             bool handled = _situationHandler.TryHandle(
                 situation,

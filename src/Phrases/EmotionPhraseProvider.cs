@@ -13,7 +13,9 @@ namespace MyEmotions.Emotions.Phrases
     /// </summary>
     public sealed class EmotionPhraseProvider
     {
-        private readonly MyEmotionsOptions _options;
+        private readonly MyEmotionsOptions _russianOptions;
+        private readonly MyEmotionsOptions _englishOptions;
+        private readonly Func<string> _selectedLanguage;
         private readonly Random _random;
         private readonly Dictionary<EmotionSituation, string> _previousPhrases = new Dictionary<EmotionSituation, string>();
         /// <summary>
@@ -29,16 +31,37 @@ namespace MyEmotions.Emotions.Phrases
         private DateTimeOffset _nextGlobalPhraseAvailableAt = DateTimeOffset.MinValue;
 
         public EmotionPhraseProvider(MyEmotionsOptions options, Random? random = null)
+            : this(options, options, random, null)
         {
-            _options = options ?? throw new ArgumentNullException(nameof(options));
-            _random = random ?? new Random();
         }
+
+        /// <summary>
+        /// selectedLanguage returns the game's language; when null the provider asks
+        /// EmotionLanguage.GetSelectedGameLanguage.
+        /// </summary>
+        public EmotionPhraseProvider(
+            MyEmotionsOptions russianOptions,
+            MyEmotionsOptions englishOptions,
+            Random? random,
+            Func<string>? selectedLanguage)
+        {
+            _russianOptions = russianOptions ?? throw new ArgumentNullException(nameof(russianOptions));
+            _englishOptions = englishOptions ?? throw new ArgumentNullException(nameof(englishOptions));
+            _random = random ?? new Random();
+            _selectedLanguage = selectedLanguage ?? EmotionLanguage.GetSelectedGameLanguage;
+        }
+
+        /// <summary>
+        /// Read at each request, so a language change in the game takes effect at once.
+        /// </summary>
+        private MyEmotionsOptions Options =>
+            EmotionLanguage.IsRussian(_selectedLanguage()) ? _russianOptions : _englishOptions;
 
         public string? GetPhrase(
             EmotionSituation situation,
             IReadOnlyDictionary<string, string>? context = null)
         {
-            if (!_options.Enabled)
+            if (!Options.Enabled)
             {
                 return null;
             }
@@ -83,7 +106,7 @@ namespace MyEmotions.Emotions.Phrases
             _previousPhrases[situation] = selectedPhrase;
             // Both cooldowns start only after a phrase is actually chosen; e.g. a 7 s global and
             // 30 s per-key cooldown block this key for 30 s and all keys for 7 s.
-            _nextGlobalPhraseAvailableAt = now.AddSeconds(_options.GlobalPhraseCooldownSeconds);
+            _nextGlobalPhraseAvailableAt = now.AddSeconds(Options.GlobalPhraseCooldownSeconds);
             _nextPhraseAvailableAt[cooldownKey] = now.AddSeconds(option.CooldownSeconds);
             return RenderTemplate(selectedPhrase, context);
         }
@@ -104,7 +127,7 @@ namespace MyEmotions.Emotions.Phrases
             out PhraseOption option,
             out string[] phrases)
         {
-            if (_options.Phrases.TryGetValue(situation, out option) &&
+            if (Options.Phrases.TryGetValue(situation, out option) &&
                 option is not null &&
                 option.Enabled)
             {

@@ -2,7 +2,8 @@ namespace MyEmotions.Emotions.Situations
 {
     /// <summary>
     /// Each member's name is also a key in the options file (parsed with the string enum converter)
-    /// and a "Situations.&lt;name&gt;" config section, so renaming a member orphans saved settings.
+    /// and a "&lt;language&gt;.Situations.&lt;name&gt;" config section, so renaming a member
+    /// orphans saved settings.
     /// </summary>
     public enum EmotionSituation
     {
