@@ -9,7 +9,6 @@ using UnityEngine;
 
 public class Character : MonoBehaviour
 {
-    public string m_name = "";
     public float m_health = 100f;
     public float m_maxHealth = 100f;
     public ZDOID m_zdoid;
@@ -19,7 +18,7 @@ public class Character : MonoBehaviour
 
     public bool IsPlayer() => this is Player;
 
-    public string GetHoverName() => m_name;
+    public string GetHoverName() => name;
 
     public float GetHealthPercentage() => m_health / m_maxHealth;
 
@@ -214,10 +213,9 @@ public class InventoryGui : MonoBehaviour
 
 public class Fish : MonoBehaviour
 {
-    public string m_name = "";
     private bool m_picked;
 
-    public string GetHoverName() => m_name;
+    public string GetHoverName() => name;
 
     /// <summary>A fish can be picked up once.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -264,10 +262,9 @@ public class Plant : MonoBehaviour
 
 public class Pickable : MonoBehaviour
 {
-    public string m_name = "";
     private bool m_picked;
 
-    public string GetHoverName() => m_name;
+    public string GetHoverName() => name;
 
     /// <summary>A pickable takes no item.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
