@@ -23,8 +23,11 @@ namespace MyEmotions.Tests
         protected HostTest()
         {
             Host = new GameHost(ConfigPath);
-            Host.Do("set EN.General GlobalPhraseCooldownSeconds 0");
-            Host.Do("set RU.General GlobalPhraseCooldownSeconds 0");
+            // Set without running a frame, so that each test decides what the first frame sees.
+            foreach (var language in new[] { "EN", "RU" })
+            {
+                Host.Plugin.Config[$"{language}.General", "GlobalPhraseCooldownSeconds"].SetSerializedValue("0");
+            }
         }
 
         public void Dispose()
@@ -33,13 +36,37 @@ namespace MyEmotions.Tests
             Directory.Delete(ConfigPath, true);
         }
 
-        /// <summary>The texts shown above the player while the actions run.</summary>
-        protected List<string> Shown(params string[] actions)
+        /// <summary>The texts shown above the player while the host's actions run.</summary>
+        protected List<string> Shown(params string[] actions) => Shown(() =>
+        {
+            foreach (var action in actions) Host.Do(action);
+        });
+
+        /// <summary>The texts shown above the player while the game's calls run.</summary>
+        protected static List<string> Shown(Action gameCalls)
         {
             var texts = Chat.instance!.m_worldTexts;
             var before = texts.Count;
-            foreach (var action in actions) Host.Do(action);
+            gameCalls();
             return texts.Skip(before).ToList();
+        }
+
+        /// <summary>What the log wrote to the console while the action ran.</summary>
+        public static string ConsoleOutput(Action action)
+        {
+            var original = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(original);
+            }
+
+            return output.ToString();
         }
 
         /// <summary>

@@ -9,7 +9,11 @@ namespace MyEmotions.Tests
     {
         private readonly string _configPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-        public void Dispose() => Directory.Delete(_configPath, true);
+        public void Dispose()
+        {
+            if (File.Exists(_configPath)) File.Delete(_configPath);
+            else Directory.Delete(_configPath, true);
+        }
 
         [Fact]
         public void FirstStartWritesBothFilesBindsBothLanguagesAndShowsAPhrase_NextStartKeepsAnEditedFile()
@@ -31,6 +35,18 @@ namespace MyEmotions.Tests
             host.Stop();
             Assert.Equal("Edited.", Chat.instance!.m_worldTexts[^1]);
             Assert.Equal(edited, File.ReadAllText(englishFile));
+        }
+
+        [Fact]
+        public void WhenTheFilesCannotBeWrittenThePluginLogsItAndStaysInert()
+        {
+            File.WriteAllText(_configPath, "a file where the config folder should be");
+            GameHost host = null!;
+            var output = HostTest.ConsoleOutput(() => host = new GameHost(_configPath));
+            Assert.Contains("[Error:MyEmotions] Could not create language configurations", output);
+            host.Do("eat");
+            host.Stop();
+            Assert.Empty(Chat.instance!.m_worldTexts);
         }
     }
 }
