@@ -52,16 +52,17 @@ namespace MyEmotions.Emotions.Phrases
         }
 
         /// <summary>
-        /// Read at each request, so a language change in the game takes effect at once.
+        /// Read once at each request, so a language change in the game takes effect at once.
         /// </summary>
-        private MyEmotionsOptions Options =>
+        private MyEmotionsOptions SelectedOptions() =>
             EmotionLanguage.IsRussian(_selectedLanguage()) ? _russianOptions : _englishOptions;
 
         public string? GetPhrase(
             EmotionSituation situation,
             IReadOnlyDictionary<string, string>? context = null)
         {
-            if (!Options.Enabled)
+            var options = SelectedOptions();
+            if (!options.Enabled)
             {
                 return null;
             }
@@ -74,7 +75,7 @@ namespace MyEmotions.Emotions.Phrases
 
             // Checked before the per-key cooldown so a disabled or empty situation never consumes
             // any cooldown.
-            if (!TryGetUsablePhrases(situation, out var option, out var phrases))
+            if (!TryGetUsablePhrases(options, situation, out var option, out var phrases))
             {
                 return null;
             }
@@ -106,7 +107,7 @@ namespace MyEmotions.Emotions.Phrases
             _previousPhrases[situation] = selectedPhrase;
             // Both cooldowns start only after a phrase is actually chosen; e.g. a 7 s global and
             // 30 s per-key cooldown block this key for 30 s and all keys for 7 s.
-            _nextGlobalPhraseAvailableAt = now.AddSeconds(Options.GlobalPhraseCooldownSeconds);
+            _nextGlobalPhraseAvailableAt = now.AddSeconds(options.GlobalPhraseCooldownSeconds);
             _nextPhraseAvailableAt[cooldownKey] = now.AddSeconds(option.CooldownSeconds);
             return RenderTemplate(selectedPhrase, context);
         }
@@ -122,12 +123,13 @@ namespace MyEmotions.Emotions.Phrases
                 ? "CauldronCooking"
                 : situation.ToString();
 
-        private bool TryGetUsablePhrases(
+        private static bool TryGetUsablePhrases(
+            MyEmotionsOptions options,
             EmotionSituation situation,
             out PhraseOption option,
             out string[] phrases)
         {
-            if (Options.Phrases.TryGetValue(situation, out option) &&
+            if (options.Phrases.TryGetValue(situation, out option) &&
                 option is not null &&
                 option.Enabled)
             {
