@@ -66,7 +66,7 @@ namespace MyEmotions.Example
                 ["fish"] = name => Spawn<Fish>(name).Pickup(_player),
                 ["tame"] = name => Spawn<Character>(name).gameObject.AddComponent<Tameable>().Tame(),
                 ["event"] = name => _randEventSystem.SetActiveEvent(new RandomEvent { m_name = name }),
-                ["tree"] = _ => Spawn<TreeBase>("Beech").Damage(new HitData { m_hitType = HitData.HitType.Tree, m_damage = 10f }),
+                ["tree"] = _ => FellTree(Spawn<TreeBase>("Beech")),
                 ["pick"] = name => Spawn<Pickable>(name).Interact(_player, false, false),
                 ["harvest"] = name => Spawn<Plant>(name).gameObject.AddComponent<Pickable>().Interact(_player, false, false),
                 ["boss"] = name => PlaceOffering(Spawn<BossStone>(name)),
@@ -140,6 +140,10 @@ namespace MyEmotions.Example
             itemStand.transform.parent = bossStone.transform;
             itemStand.UseItem(_player, Item(ItemDrop.ItemData.ItemType.None));
         }
+
+        /// <summary>A hit of the tree's whole health.</summary>
+        private static void FellTree(TreeBase tree) =>
+            tree.Damage(new HitData { m_hitType = HitData.HitType.Tree, m_damage = tree.m_health });
 
         private static T Spawn<T>(string name) where T : Component, new() => new GameObject(name).AddComponent<T>();
 
