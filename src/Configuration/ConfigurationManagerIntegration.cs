@@ -54,8 +54,9 @@ namespace MyEmotions.Emotions.Configuration
                 "Enabled",
                 options.Enabled,
                 "Enables or disables all emotion phrases.");
-            // Only SettingChanged updates options, so the initial value of a saved config entry is
-            // not copied into options at bind time.
+            // A value saved in the config file wins over the JSON one from the start; later edits
+            // arrive through SettingChanged.
+            options.Enabled = enabled.Value;
             enabled.SettingChanged += (_, _) => options.Enabled = enabled.Value;
 
             var globalCooldown = config.Bind(
@@ -65,6 +66,7 @@ namespace MyEmotions.Emotions.Configuration
                 new ConfigDescription(
                     "Minimum delay between any two emotion phrases, in seconds.",
                     new AcceptableValueRange<float>(0f, MaximumCooldownSeconds)));
+            options.GlobalPhraseCooldownSeconds = Math.Max(0f, globalCooldown.Value);
             globalCooldown.SettingChanged += (_, _) =>
                 options.GlobalPhraseCooldownSeconds = Math.Max(0f, globalCooldown.Value);
 
@@ -84,6 +86,7 @@ namespace MyEmotions.Emotions.Configuration
                     $"Enables the {situation} trigger.");
                 // The handlers capture this situation's PhraseOption instance, so options.Phrases
                 // must keep pointing at that instance for edits to be seen.
+                defaults.Enabled = situationEnabled.Value;
                 situationEnabled.SettingChanged += (_, _) => defaults.Enabled = situationEnabled.Value;
 
                 var cooldown = config.Bind(
@@ -93,6 +96,7 @@ namespace MyEmotions.Emotions.Configuration
                     new ConfigDescription(
                         "Minimum delay for this trigger, in seconds.",
                         new AcceptableValueRange<float>(0f, MaximumCooldownSeconds)));
+                defaults.CooldownSeconds = Math.Max(0f, cooldown.Value);
                 cooldown.SettingChanged += (_, _) =>
                     defaults.CooldownSeconds = Math.Max(0f, cooldown.Value);
 
@@ -107,6 +111,7 @@ namespace MyEmotions.Emotions.Configuration
                         "Phrase templates, one phrase per line. Empty lines are ignored.",
                         null,
                         new ConfigurationManagerAttributes { CustomDrawer = DrawPhraseList }));
+                defaults.Phrases = ParsePhrases(phrases.Value);
                 phrases.SettingChanged += (_, _) => defaults.Phrases = ParsePhrases(phrases.Value);
 
                 options.Phrases[situation] = defaults;

@@ -40,6 +40,24 @@ namespace MyEmotions.Tests
         }
 
         [Fact]
+        public void ValuesAlreadyInTheConfigFileAreInEffectFromTheStart()
+        {
+            _config["EN.General", "Enabled"].SetSerializedValue("false");
+            _config["EN.General", "GlobalPhraseCooldownSeconds"].SetSerializedValue("3");
+            _config["EN.Situations.FoodEaten", "Enabled"].SetSerializedValue("false");
+            _config["EN.Situations.FoodEaten", "CooldownSeconds"].SetSerializedValue("9");
+            _config["EN.Situations.FoodEaten", "Phrases"].SetSerializedValue(@"Saved\nKept");
+            var restarted = new MyEmotionsOptions();
+            restarted.Phrases[EmotionSituation.FoodEaten] = new PhraseOption { Phrases = { "Old" } };
+
+            MyEmotionsConfigEntries.Bind(_config, restarted, new ManualLogSource("Tests"), "EN");
+
+            var food = restarted.Phrases[EmotionSituation.FoodEaten];
+            Assert.Equal((false, 3d, false, 9d), (restarted.Enabled, restarted.GlobalPhraseCooldownSeconds, food.Enabled, food.CooldownSeconds));
+            Assert.Equal(new[] { "Saved", "Kept" }, food.Phrases);
+        }
+
+        [Fact]
         public void ASituationMissingFromTheFileGetsItsSectionAndEntries()
         {
             _config["EN.Situations.TreeFelled", "Phrases"].SetSerializedValue("Timber");
