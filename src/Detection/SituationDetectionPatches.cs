@@ -13,6 +13,7 @@ namespace MyEmotions.Emotions.Detection
     {
         private const float FogDensityThreshold = 0.01f;
         private const float FogStateStabilizationSeconds = 1f;
+        private const float BrokenWeaponDurabilityThreshold = 0.01f;
 
         private static EmotionSituationHandler? _situationHandler;
         private static ManualLogSource? _logger;
@@ -254,7 +255,7 @@ namespace MyEmotions.Emotions.Detection
                 && IsWeapon(activeWeapon)
                 && activeWeapon.m_shared != null
                 && activeWeapon.m_shared.m_useDurability
-                && activeWeapon.GetDurabilityPercentage() <= FogDensityThreshold;
+                && activeWeapon.GetDurabilityPercentage() <= BrokenWeaponDurabilityThreshold;
             // Biome changes are handled separately and keep their own baseline in _lastBiome.
             DetectBiomeTransition(__instance.GetCurrentBiome());
 
