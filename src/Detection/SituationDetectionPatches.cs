@@ -27,7 +27,6 @@ namespace MyEmotions.Emotions.Detection
         private static bool _wasBowEquipped;
         private static bool _wasWeaponDrawn;
         private static bool _hadArrowsWhileBow;
-        private static bool _wasCauldronCrafting;
         private static bool _wasCrafting;
         private static bool _wasCraftingAtCauldron;
         private static bool _hasBiome;
@@ -58,7 +57,6 @@ namespace MyEmotions.Emotions.Detection
             _wasBowEquipped = false;
             _wasWeaponDrawn = false;
             _hadArrowsWhileBow = false;
-            _wasCauldronCrafting = false;
             _wasCrafting = false;
             _wasCraftingAtCauldron = false;
             _hasBiome = false;
@@ -90,7 +88,6 @@ namespace MyEmotions.Emotions.Detection
             _wasBowEquipped = false;
             _wasWeaponDrawn = false;
             _hadArrowsWhileBow = false;
-            _wasCauldronCrafting = false;
             _wasCrafting = false;
             _wasCraftingAtCauldron = false;
             _hasBiome = false;
@@ -650,7 +647,6 @@ namespace MyEmotions.Emotions.Detection
             // Only true while crafting is running at a cauldron, so a finished craft elsewhere
             // can't inherit a cauldron flag.
             _wasCraftingAtCauldron = crafting && cauldronStation;
-            _wasCauldronCrafting = _wasCraftingAtCauldron;
         }
 
         /// <summary>
