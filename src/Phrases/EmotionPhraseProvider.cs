@@ -157,11 +157,11 @@ namespace MyEmotions.Emotions.Phrases
             }
 
             // Plain substitution of "{key}" placeholders; unknown placeholders stay as written,
-            // and values are not re-scanned for other keys only if they come later in iteration
-            // order.
-            foreach (var value in context)
+            // and an inserted value is scanned again only for the keys that come after it in
+            // iteration order.
+            foreach (var pair in context)
             {
-                template = template.Replace("{" + value.Key + "}", value.Value);
+                template = template.Replace("{" + pair.Key + "}", pair.Value);
             }
 
             return template;
