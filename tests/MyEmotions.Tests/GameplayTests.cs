@@ -3,11 +3,11 @@ using Xunit;
 
 namespace MyEmotions.Tests
 {
-    /// <summary>Every job of the plug-in, reached from the host example as the game reaches it.</summary>
-    public sealed class JobTests : HostTest
+    /// <summary>Everything the plug-in does, reached from the host example as the game reaches it.</summary>
+    public sealed class GameplayTests : HostTest
     {
         /// <summary>The game's first frame sets what the player already is (biome, shelter, rest).</summary>
-        public JobTests() => Host.Do("wait 0");
+        public GameplayTests() => Host.Do("wait 0");
 
         [Theory]
         [InlineData(EmotionSituation.RainStarted, "rain on")]
